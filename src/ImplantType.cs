@@ -1,0 +1,10 @@
+namespace ImplantsMod
+{
+    public enum ImplantType
+    {
+        Impulse,
+        Spatial,
+        Medical,
+        Quantum
+    }
+}
