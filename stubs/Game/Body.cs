@@ -82,7 +82,8 @@ public class Body : MonoBehaviour
         Vector3 p = transform.position;
         float x = p.x + v.x * dt, y = p.y + v.y * dt;
         if (Solid(x, p.y + 0.5f) || Solid(x, p.y + 1.5f)) { x = p.x; v.x = 0f; }
-        if (v.y <= 0f && Solid(x, y))
+        bool landed = v.y <= 0f && Solid(x, y);
+        if (landed)
         {
             y = Mathf.FloorToInt(y) + 1f;
             if (!grounded) Land(-v.y);
@@ -93,7 +94,7 @@ public class Body : MonoBehaviour
             y = p.y;
             v.y = 0f;
         }
-        grounded = v.y <= 0f && Solid(x, y - 0.05f);
+        grounded = landed;
         timeSinceGrounded = grounded ? 0f : timeSinceGrounded + dt;
         transform.position = new Vector3(x, y, 0f);
         rb.velocity = v;

@@ -31,9 +31,15 @@ namespace ImplantsMod.Tests
         /// <summary>Loads the plug-in anew, as a fresh start of the game does.</summary>
         protected void Boot()
         {
+            Unload();
+            Host.Boot(Folder);
+        }
+
+        /// <summary>Takes the loaded plug-in's patches and items away before it is loaded again.</summary>
+        protected static void Unload()
+        {
             new Harmony(Plugin.Guid).UnpatchAll(Plugin.Guid);
             Item.GlobalItems.Clear();
-            Host.Boot(Folder);
         }
 
         public void Dispose()
@@ -69,6 +75,23 @@ namespace ImplantsMod.Tests
         protected static bool Shown(string text)
         {
             return GUI.drawn.Contains(text);
+        }
+
+        /// <summary>What the game printed while the action ran.</summary>
+        protected static string Printed(Action action)
+        {
+            var output = new StringWriter();
+            TextWriter old = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(old);
+            }
+            return output.ToString();
         }
     }
 }

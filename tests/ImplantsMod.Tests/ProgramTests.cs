@@ -1,0 +1,20 @@
+using System.IO;
+using GameHost;
+using Xunit;
+
+namespace ImplantsMod.Tests
+{
+    public class ProgramTests : GameTest
+    {
+        [Fact]
+        public void TheProgramInstallsAnImplantFromTypedActions()
+        {
+            Unload();
+            string printed = Printed(() => Program.Run(new StringReader(
+                "press F9\napply implants_medical UpTorso\nhand 300 -230 5\nhand down\nhand -114 142 200\nhand up\n"), Folder));
+            Assert.Contains("[Info   :Implants] Implants loaded.", printed);
+            Assert.Contains("[Screen] Installed: Medical Implant", printed);
+            Assert.Contains("  + implants: Medical", printed);
+        }
+    }
+}
