@@ -116,7 +116,6 @@ public class Body : MonoBehaviour
 
     public void Vomit()
     {
-        stamina = Mathf.Max(0f, stamina - 10f);
         Debug.Log("The body vomits");
     }
 

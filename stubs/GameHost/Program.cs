@@ -69,7 +69,8 @@ namespace GameHost
                     Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(Float(w[1]), Float(w[2]), 0f));
                     break;
                 case "use":
-                    FindItem(w[1]).info.useAction(body, FindItem(w[1]));
+                    Item used = FindItem(w[1]);
+                    used.info.useAction(body, used);
                     Frames(1);
                     break;
                 case "apply":

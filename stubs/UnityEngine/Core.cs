@@ -272,7 +272,7 @@ namespace UnityEngine
         /// <summary>The key goes down in the next frame.</summary>
         public static void Press(KeyCode key) { down.Add(key); }
         public static void Hold(KeyCode key, bool on) { if (on) held.Add(key); else held.Remove(key); }
-        public static void Release() { down.Clear(); held.Clear(); }
+        internal static void Release() { down.Clear(); held.Clear(); }
         internal static void EndFrame() { down.Clear(); }
     }
 

@@ -80,10 +80,12 @@ namespace ImplantsMod.Tests
             Assert.InRange(x, 10.5f + Plugin.QuantumRange.Value - 0.15f, 10.5f + Plugin.QuantumRange.Value);
             Assert.Equal(Plugin.QuantumPain.Value, LimbNamed("Head").pain);
             Assert.Equal(36.6f + Plugin.QuantumHeat.Value, body.temperature, 3);
+            Assert.InRange(Camera.main.orthographicSize, PlayerCamera.ViewSize * (1f - Plugin.QuantumZoom.Value), PlayerCamera.ViewSize - 0.1f);
             Press(Plugin.QuantumKey.Value);
             Assert.Equal(x, body.transform.position.x);
 
             Engine.Run(180);
+            Assert.Equal(PlayerCamera.ViewSize, Camera.main.orthographicSize);
             for (int y = 0; y < 6; y++) WorldGeneration.world.blocks[18, y] = 1;
             Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(40f, 1.5f, 0f));
             Press(Plugin.QuantumKey.Value);
