@@ -150,8 +150,12 @@ namespace ImplantsMod
 
         public static void ApplyZoom()
         {
+            if (zoomPulse <= 0f)
+            {
+                return;
+            }
             Camera cam = Camera.main;
-            if (cam == null || zoomPulse <= 0f)
+            if (cam == null)
             {
                 return;
             }
