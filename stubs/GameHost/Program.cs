@@ -26,7 +26,7 @@ namespace GameHost
         public static void Run(TextReader input, string folder)
         {
             Host.Boot(folder);
-            Host.StartRun(false);
+            if (Host.StartRun(true) == null) Host.StartRun(false);
             Frames(2);
             Console.WriteLine(Help);
             List<string> before = State(false);

@@ -16,5 +16,16 @@ namespace ImplantsMod.Tests
             Assert.Contains("[Screen] Installed: Medical Implant", printed);
             Assert.Contains("  + implants: Medical", printed);
         }
+
+        [Fact]
+        public void TheProgramContinuesTheSavedRunWhenStartedAgain()
+        {
+            Unload();
+            Program.Run(new StringReader(
+                "press F9\napply implants_medical UpTorso\nhand 300 -230 5\nhand down\nhand -114 142 200\nhand up\nsave\n"), Folder);
+            Unload();
+            string printed = Printed(() => Program.Run(new StringReader("state\n"), Folder));
+            Assert.Contains("  implants: Medical", printed);
+        }
     }
 }
