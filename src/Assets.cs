@@ -278,6 +278,9 @@ namespace ImplantsMod
                     // The format tag is read as signed, so the extensible tag 0xFFFE arrives as
                     // -2.
                     format = BitConverter.ToInt16(b, body);
+                    // The extensible format keeps the real tag in the first two bytes of its
+                    // subformat GUID, which follows 24 bytes into the chunk.
+                    if (format == -2) format = BitConverter.ToInt16(b, body + 24);
                     channels = BitConverter.ToInt16(b, body + 2);
                     rate = BitConverter.ToInt32(b, body + 4);
                     bits = BitConverter.ToInt16(b, body + 14);
@@ -297,8 +300,8 @@ namespace ImplantsMod
             {
                 return null;
             }
-            // 1 PCM, 3 float, -2 WaveFormatExtensible.
-            if (format != 1 && format != 3 && format != -2)
+            // 1 PCM, 3 float; an extensible header has already given its subformat's tag.
+            if (format != 1 && format != 3)
             {
                 return null;
             }

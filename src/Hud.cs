@@ -36,8 +36,9 @@ namespace ImplantsMod
 
 			if (toastTime > 0f)
 			{
-				// Uses unscaled time, so the toast still counts down while the game is paused.
-				toastTime -= Time.unscaledDeltaTime;
+				// Uses unscaled time, so the toast still counts down while the game is paused. OnGUI
+				// runs for several events a frame, so only the repaint counts the frame's time.
+				if (Event.current.type == EventType.Repaint) toastTime -= Time.unscaledDeltaTime;
 				GUI.Label(new Rect(0f, 60f, Screen.width, 40f), toast, toastStyle);
 			}
 

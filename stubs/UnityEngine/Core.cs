@@ -195,9 +195,15 @@ namespace UnityEngine
             Time.unscaledTime += FrameTime;
             Time.realtimeSinceStartup += FrameTime;
             Time.frameCount++;
-            foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate", "OnGUI" })
+            // Like the engine, OnGUI runs twice a frame: once to lay out and then to paint, whose
+            // labels are the ones kept.
+            foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate", "OnGUI", "OnGUI" })
             {
-                if (message == "OnGUI") GUI.drawn.Clear();
+                if (message == "OnGUI")
+                {
+                    GUI.drawn.Clear();
+                    Event.current.type = Event.current.type == EventType.Layout ? EventType.Repaint : EventType.Layout;
+                }
                 foreach (MonoBehaviour b in objects.ToArray().SelectMany(o => o.components.OfType<MonoBehaviour>().ToArray()))
                     if (b.enabled && !b.destroyed && b.gameObject.activeInHierarchy) b.Send(message);
             }

@@ -121,6 +121,15 @@ namespace UnityEngine
         public GUIStyle label = new GUIStyle();
     }
 
+    public enum EventType { Repaint, Layout }
+
+    /// <summary>The GUI event that OnGUI is called for.</summary>
+    public class Event
+    {
+        public static Event current = new Event();
+        public EventType type;
+    }
+
     /// <summary>Keeps the labels drawn in this frame's OnGUI.</summary>
     public static class GUI
     {
