@@ -195,22 +195,25 @@ namespace UnityEngine
             Time.unscaledTime += FrameTime;
             Time.realtimeSinceStartup += FrameTime;
             Time.frameCount++;
-            // Like the engine, OnGUI runs twice a frame: once to lay out and then to paint, whose
-            // labels are the ones kept.
-            foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate", "OnGUI", "OnGUI" })
+            foreach (string message in new[] { "FixedUpdate", "Update", "LateUpdate" }) SendToAll(message);
+            // Like the engine, OnGUI runs twice a frame: to lay out, then to paint, whose labels are
+            // the ones kept.
+            foreach (EventType type in new[] { EventType.Layout, EventType.Repaint })
             {
-                if (message == "OnGUI")
-                {
-                    GUI.drawn.Clear();
-                    Event.current.type = Event.current.type == EventType.Layout ? EventType.Repaint : EventType.Layout;
-                }
-                foreach (MonoBehaviour b in objects.ToArray().SelectMany(o => o.components.OfType<MonoBehaviour>().ToArray()))
-                    if (b.enabled && !b.destroyed && b.gameObject.activeInHierarchy) b.Send(message);
+                GUI.drawn.Clear();
+                Event.current.type = type;
+                SendToAll("OnGUI");
             }
             Input.EndFrame();
             Object[] now = doomed.ToArray();
             doomed.Clear();
             foreach (Object o in now) DestroyNow(o);
+        }
+
+        static void SendToAll(string message)
+        {
+            foreach (MonoBehaviour b in objects.ToArray().SelectMany(o => o.components.OfType<MonoBehaviour>().ToArray()))
+                if (b.enabled && !b.destroyed && b.gameObject.activeInHierarchy) b.Send(message);
         }
 
         public static void Run(int frames)
