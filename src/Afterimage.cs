@@ -8,7 +8,7 @@ namespace ImplantsMod
     /// </summary>
     public class Afterimage : MonoBehaviour
     {
-        private SpriteRenderer renderer2;
+        private SpriteRenderer spriteRenderer;
         private Color baseColor;
         private float life;
         private float age;
@@ -41,7 +41,7 @@ namespace ImplantsMod
                 sprite.color = color;
 
                 Afterimage component = ghost.AddComponent<Afterimage>();
-                component.renderer2 = sprite;
+                component.spriteRenderer = sprite;
                 component.baseColor = color;
                 component.life = life;
             }
@@ -60,7 +60,7 @@ namespace ImplantsMod
             }
             Color c = baseColor;
             c.a = baseColor.a * t;
-            renderer2.color = c;
+            spriteRenderer.color = c;
         }
     }
 }

@@ -188,12 +188,12 @@ namespace ImplantsMod
 
 			// A time scale near zero (paused game) pauses the music; it resumes when time runs
 			// again.
-			bool dead = Time.timeScale <= 0.001f;
-			if (dead && music.isPlaying)
+			bool paused = Time.timeScale <= 0.001f;
+			if (paused && music.isPlaying)
 			{
 				music.Pause();
 			}
-			else if (!dead && !music.isPlaying)
+			else if (!paused && !music.isPlaying)
 			{
 				music.UnPause();
 			}
@@ -206,7 +206,7 @@ namespace ImplantsMod
 			{
 				// Pitch rises from 0.9 on the first beep to 1.45 on the last. Three beeps give
 				// 0.9, 1.175, 1.45; a single beep uses 1.45.
-				float t = total <= 1 ? 1f : (float)index / (float)(total - 1);
+				float t = total <= 1 ? 1f : (float)index / (total - 1);
 				beeper.pitch = Mathf.Lerp(0.9f, 1.45f, t);
 				beeper.PlayOneShot(clip, Mathf.Clamp01(GramophoneConfig.BeepVolume.Value * Plugin.SoundVolume.Value));
 			}
@@ -237,7 +237,7 @@ namespace ImplantsMod
 			float[] data = new float[length];
 			for (int i = 0; i < length; i++)
 			{
-				float t = (float)i / (float)rate;
+				float t = (float)i / rate;
 				// A linear fade-in over the first 120 samples (about 2.7 ms) avoids a click. Decay
 				// ramps to zero at the end.
 				float attack = Mathf.Min(1f, i / 120f);
