@@ -116,9 +116,8 @@ namespace ImplantsMod
                     if (d <= outer && d >= inner)
                     {
                         // Soft on both edges.
-                        float soft = Mathf.Clamp01(Mathf.Min((outer - d) / 0.12f,
+                        a = Mathf.Clamp01(Mathf.Min((outer - d) / 0.12f,
                             inner > 0f ? (d - inner) / 0.08f : 1f));
-                        a = soft;
                     }
                     tex.SetPixel(x, y, new Color(1f, 1f, 1f, a));
                 }
