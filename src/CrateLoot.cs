@@ -45,19 +45,19 @@ namespace ImplantsMod
             List<string> pool = new List<string>();
             if (Plugin.AllowDuplicateDrops.Value || !ImplantState.Impulse)
             {
-                pool.Add("implants_impulse");
+                pool.Add(Plugin.ImpulseId);
             }
             if (Plugin.AllowDuplicateDrops.Value || !ImplantState.Spatial)
             {
-                pool.Add("implants_spatial");
+                pool.Add(Plugin.SpatialId);
             }
             if (Plugin.AllowDuplicateDrops.Value || !ImplantState.Medical)
             {
-                pool.Add("implants_medical");
+                pool.Add(Plugin.MedicalId);
             }
             if (Plugin.AllowDuplicateDrops.Value || !ImplantState.Quantum)
             {
-                pool.Add("implants_quantum");
+                pool.Add(Plugin.QuantumId);
             }
             // The tumor bot ignores the duplicate setting and is added weight times. With four
             // implants and a weight of 2, it has a 2 in 6 chance. A weight of 0 or less removes
@@ -65,7 +65,7 @@ namespace ImplantsMod
             int weight = Mathf.RoundToInt(TumorBotConfig.DropWeight.Value);
             for (int i = 0; i < weight; i++)
             {
-                pool.Add("implants_tumorbot");
+                pool.Add(Plugin.TumorBotId);
             }
             if (pool.Count == 0)
             {
